@@ -236,7 +236,7 @@ namespace ATV32MultiConfiguration
             }
 
             parametersManager.EnableConsistency();
-            return true;
+            return success;
         }
         /////////////////////////////////////////////////////////////////////
         /// <summary>

@@ -182,5 +182,27 @@ namespace Tests
             var drive = m_Drive.ProtocolsManager.DriveValues;
             Assert.Equal(new object[] { 1, 1, 4, "Fan 2" }, new[] { drive["CHM"], drive["CNF1"], drive["CNF2"], drive["ConfName1"] });
         }
+
+        [Fact]
+        public void OnlineTheSynchronizedWriteAnswersTheResult()
+        {
+            m_Drive.ExtraDataParametersManager.GetAttribute(CONNEXION_PATH).ChangeFrom(this, "ONLINE");
+            string[] written = null;
+            m_Drive.Kernel.ServicesManager.AddInternalService("WriteSynchronizedParameter", (owner, parameters) =>
+            {
+                Assert.Same(m_Drive, owner);
+                Assert.False(Port.IsConsistencyEnabled);
+                Assert.Contains(Application.OpenForms.Cast<Form>(), form => form.Text == "Please wait" && form.Visible);
+                written = parameters.Cast<IParameter>().Select(parameter => parameter.Id).ToArray();
+                return new object[] { false };
+            });
+
+            bool result = Execute(screen => screen.m_Ok.PerformClick());
+
+            Assert.False(result);
+            Assert.Equal(new[] { "CNF1", "CNF2", "CHM" }, written);
+            Assert.Empty(Application.OpenForms);
+            Assert.True(Port.IsConsistencyEnabled);
+        }
     }
 }
