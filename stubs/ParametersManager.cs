@@ -151,12 +151,7 @@ namespace ParametersManager.Architecture
         /// </summary>
         public object GetElement(string path)
         {
-            ModelElement element = m_Root;
-            foreach (string step in path.Split('|'))
-            {
-                element = element == null ? null : element.GetChild(step, false);
-            }
-            return element;
+            return Walk(path, false);
         }
 
         public IAttribute GetAttribute(string path)
@@ -170,11 +165,7 @@ namespace ParametersManager.Architecture
         /// </summary>
         public void Load(string path, string text)
         {
-            ModelElement element = m_Root;
-            foreach (string step in path.Split('|'))
-            {
-                element = element.GetChild(step, true);
-            }
+            ModelElement element = Walk(path, true);
             if (path.Contains("|ATB#"))
             {
                 element.ChangeFrom(this, text);
@@ -184,6 +175,19 @@ namespace ParametersManager.Architecture
                 element.PossibleValues = text.Split(',').Select(pair => pair.Trim().Split(' '))
                     .ToDictionary(pair => int.Parse(pair[0], CultureInfo.InvariantCulture), pair => pair[1]);
             }
+        }
+
+        /// <summary>
+        /// Follows the path's steps from the root, creating the missing ones when asked.
+        /// </summary>
+        private ModelElement Walk(string path, bool create)
+        {
+            ModelElement element = m_Root;
+            foreach (string step in path.Split('|'))
+            {
+                element = element == null ? null : element.GetChild(step, create);
+            }
+            return element;
         }
     }
 }
