@@ -462,7 +462,7 @@ namespace ATV32MultiConfiguration
                     {
                         if (parameter != null)
                         {
-                            parameter.GetAttribute(_ConfNames[i]).ChangeFrom(this, configurationsNames[i].Trim(new char[] { ' ' }));
+                            success &= parameter.GetAttribute(_ConfNames[i]).ChangeFrom(this, configurationsNames[i].Trim(new char[] { ' ' }));
                         }
                     }
                 }
