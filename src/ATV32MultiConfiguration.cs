@@ -167,14 +167,14 @@ namespace ATV32MultiConfiguration
 
                     if (!string.IsNullOrEmpty(m_MultiConfigurationOption.EpsParamSwitch1))
                     {
-                        var interpreter = (m_DeviceBrick.ParametersManager as ATV32ParametersManager.ATV32ParametersManagerPort).ActiveInterpreter;
+                        var interpreter = parametersManager.ActiveInterpreter;
                         Dictionary<int, string> desc = interpreter.GetParameterPossibleValues(CNF1.Id);
 
                         // The label is mapped back to its numeric key. The first entry with an
                         // exactly equal label wins.
                         foreach (var kvp in desc)
                         {
-                            if (kvp.Value.Equals(m_MultiConfigurationOption.EpsParamSwitch1.ToString()))
+                            if (kvp.Value.Equals(m_MultiConfigurationOption.EpsParamSwitch1))
                             {
                                 valCNF1 = kvp.Key;
                                 break;
@@ -184,12 +184,12 @@ namespace ATV32MultiConfiguration
 
                     if (!string.IsNullOrEmpty(m_MultiConfigurationOption.EpsParamSwitch2))
                     {
-                        var interpreter = (m_DeviceBrick.ParametersManager as ATV32ParametersManager.ATV32ParametersManagerPort).ActiveInterpreter;
+                        var interpreter = parametersManager.ActiveInterpreter;
                         Dictionary<int, string> desc = interpreter.GetParameterPossibleValues(CNF2.Id);
 
                         foreach (var kvp in desc)
                         {
-                            if (kvp.Value.Equals(m_MultiConfigurationOption.EpsParamSwitch2.ToString()))
+                            if (kvp.Value.Equals(m_MultiConfigurationOption.EpsParamSwitch2))
                             {
                                 valCNF2 = kvp.Key;
                                 break;
@@ -342,7 +342,7 @@ namespace ATV32MultiConfiguration
             {
                 if (allowedValuesLabel[i].Equals(CNF1.GetAttribute(ATTRIBUTE_VALUE).AsString()))
                 {
-                    m_MultiConfigurationOption.EpsParamSwitch1 = allowedValuesLabel[i].ToString();
+                    m_MultiConfigurationOption.EpsParamSwitch1 = allowedValuesLabel[i];
                     break;
                 }
             }
@@ -350,7 +350,7 @@ namespace ATV32MultiConfiguration
             {
                 if (allowedValuesLabel[i].Equals(CNF2.GetAttribute(ATTRIBUTE_VALUE).AsString()))
                 {
-                    m_MultiConfigurationOption.EpsParamSwitch2 = allowedValuesLabel[i].ToString();
+                    m_MultiConfigurationOption.EpsParamSwitch2 = allowedValuesLabel[i];
                     break;
                 }
             }
