@@ -262,7 +262,7 @@ namespace ATV32MultiConfiguration
             IParameter CNF1;
             IParameter CNF2;
             bool retrieve = true;
-            ATV32ParametersManager.ATV32ParametersManagerPort parametersManager = null;
+            ATV32ParametersManager.ATV32ParametersManagerPort parametersManager = m_DeviceBrick.ParametersManager as ATV32ParametersManager.ATV32ParametersManagerPort;
             Dictionary<int, string> parameterDescription;
             ATV32DriveV1DeviceServices.src.Tools.ConfigurationTools.ConfigurationMode configurationMode;
             uint value;
@@ -270,10 +270,9 @@ namespace ATV32MultiConfiguration
             List<string> allowedValuesLabel;
             CNF1 = m_DeviceBrick.ParametersManager.GetElement(CNF1_PARAMETER_PATH) as IParameter;
             CNF2 = m_DeviceBrick.ParametersManager.GetElement(CNF2_PARAMETER_PATH) as IParameter;
-            parameterDescription = new Dictionary<int, string>();
             // Only CNF1's possible values are read. The same label list is also used to match CNF2
             // and is passed to the screen as AllowedValues.
-            parameterDescription = (m_DeviceBrick.ParametersManager as ATV32ParametersManager.ATV32ParametersManagerPort).ActiveInterpreter.GetParameterPossibleValues(CNF1.Id);
+            parameterDescription = parametersManager.ActiveInterpreter.GetParameterPossibleValues(CNF1.Id);
             allowedValuesLabel = new List<string>();
             foreach (KeyValuePair<int, string> kvp in parameterDescription)
             {
@@ -281,10 +280,6 @@ namespace ATV32MultiConfiguration
             }
 
             InitializeStates();
-            if (parametersManager == null)
-            {
-                parametersManager = m_DeviceBrick.ParametersManager as ATV32ParametersManager.ATV32ParametersManagerPort;
-            }
             // This overrides InitializeStates. Here only the connection status counts, so a
             // synchronized but OFFLINE drive is treated as not connected.
             m_IsConnected = GetBooleanConnexionAttribute(ATTRIBUTE_CONNEXION_PATH);
