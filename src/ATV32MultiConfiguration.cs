@@ -111,11 +111,8 @@ namespace ATV32MultiConfiguration
         /// </summary>
         private void InitializeStates()
         {
-            bool isSynchronized = false;
-            bool isConnected = false;
-
-            isSynchronized = GetBooleanSynchronizedAttribute(ATTRIBUTE_SYNCHRONIZED_PATH);
-            isConnected = GetBooleanConnexionAttribute(ATTRIBUTE_CONNEXION_PATH);
+            bool isSynchronized = GetBooleanSynchronizedAttribute(ATTRIBUTE_SYNCHRONIZED_PATH);
+            bool isConnected = GetBooleanConnexionAttribute(ATTRIBUTE_CONNEXION_PATH);
             m_IsConnected = isConnected || isSynchronized;
         }
 
