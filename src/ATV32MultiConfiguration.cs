@@ -261,7 +261,7 @@ namespace ATV32MultiConfiguration
             bool retrieve = true;
             ATV32ParametersManager.ATV32ParametersManagerPort parametersManager = m_DeviceBrick.ParametersManager as ATV32ParametersManager.ATV32ParametersManagerPort;
             Dictionary<int, string> parameterDescription;
-            ATV32DriveV1DeviceServices.src.Tools.ConfigurationTools.ConfigurationMode configurationMode;
+            ConfigurationTools.ConfigurationMode configurationMode;
             uint value;
             uint value2;
             List<string> allowedValuesLabel;
@@ -285,7 +285,7 @@ namespace ATV32MultiConfiguration
                 // Offline, the locally derived mode is stored as the default value of the CONFMODE
                 // parameter. Each missing model, configuration, parameter or attribute simply
                 // skips the store.
-                configurationMode = ATV32DriveV1DeviceServices.src.Tools.ConfigurationTools._GetLocalConfigurationMode(parametersManager);
+                configurationMode = ConfigurationTools._GetLocalConfigurationMode(parametersManager);
                 provider = kernel.ElementsProvider.GetElement<ParametersManagerBrick>(MODEL_PATH);
                 IModel model = provider.GetModel("DeviceParameters");
                 if (model != null)
@@ -296,7 +296,7 @@ namespace ATV32MultiConfiguration
                         IParameter parameter = configuration.GetParameter("CONFMODE");
                         if (parameter != null)
                         {
-                            IAttribute attribute = ATV32DriveV1DeviceServices.src.Tools.ParametersManagerTools._GetParameterDefaultValueAttribute(parameter);
+                            IAttribute attribute = ParametersManagerTools._GetParameterDefaultValueAttribute(parameter);
                             if (attribute != null)
                             {
                                 attribute.ChangeFrom(this, configurationMode);
@@ -308,7 +308,7 @@ namespace ATV32MultiConfiguration
                 // reading the Active configuration
                 if (configurationMode != ConfigurationTools.ConfigurationMode.UNCONFIGURED)
                 {
-                    ConfigurationTools.ConfigurationId activeConf = ATV32DriveV1DeviceServices.src.Tools.ConfigurationTools._GetLocalActiveConfiguration(parametersManager);
+                    ConfigurationTools.ConfigurationId activeConf = ConfigurationTools._GetLocalActiveConfiguration(parametersManager);
                 }
                 m_MultiConfigurationOption.IsConnected = false;
             }
@@ -316,7 +316,7 @@ namespace ATV32MultiConfiguration
             // Convert.ToUInt16 throws OverflowException for values outside 0 to 65535.
             value = Convert.ToUInt16(CNF1.GetAttribute(ATTRIBUTE_VALUE).AsObject(), CultureInfo.InvariantCulture);
             value2 = Convert.ToUInt16(CNF2.GetAttribute(ATTRIBUTE_VALUE).AsObject(), CultureInfo.InvariantCulture);
-            configurationMode = ATV32DriveV1DeviceServices.src.Tools.ConfigurationTools._GetLocalConfigurationMode(parametersManager);
+            configurationMode = ConfigurationTools._GetLocalConfigurationMode(parametersManager);
             // Mapping: MULTIMOTORMODE gives eMultiMotor and MULTICONFMODE gives eMultiConf. Every
             // other mode, including UNCONFIGURED, gives eSingle.
             if (configurationMode == ConfigurationTools.ConfigurationMode.MULTIMOTORMODE)
